@@ -1,4 +1,8 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using System;
@@ -23,6 +27,41 @@ namespace SunStone_CrossPlatform.Views
         public MayaToWesternView()
         {
             InitializeComponent();
+
+            // The check boxes draw their own box; the view's style shows the tick when checked.
+            SearchFromBceCheckBox.Template = CreateCheckTemplate();
+            SearchToBceCheckBox.Template = CreateCheckTemplate();
+            DisplayJulianDateCheckBox.Template = CreateCheckTemplate();
+        }
+
+        private static FuncControlTemplate CreateCheckTemplate()
+        {
+            return new FuncControlTemplate((control, scope) =>
+            {
+                var root = new StackPanel
+                {
+                    Orientation = Avalonia.Layout.Orientation.Horizontal,
+                    Spacing = 8
+                };
+
+                var box = BuildCheckMarkBox(scope);
+
+                // The box hides the tick as a local value, which outranks any style, so it is
+                // hidden at template priority instead.
+                box.Child?.ClearValue(Visual.IsVisibleProperty);
+                box.Child?.SetValue(Visual.IsVisibleProperty, false, BindingPriority.Template);
+                root.Children.Add(box);
+
+                var presenter = new ContentPresenter
+                {
+                    VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center
+                };
+                // The label follows the templated control's Content through this binding.
+                presenter[!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty);
+                root.Children.Add(presenter);
+
+                return root;
+            });
         }
 
         private void HomeButton_Click(object sender, RoutedEventArgs e)

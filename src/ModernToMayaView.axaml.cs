@@ -1,5 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -14,9 +16,117 @@ namespace SunStone_CrossPlatform.Views
     {
         private const long GMT_CORRELATION = 584283;
         private const string AssetRoot = "avares://SunStone_CrossPlatform/Assets/";
+
+        // Day signs and months in calendar order, so the offsets below index them directly: the
+        // Long Count zero day is sign 19 (Ajaw) and month 17 (Kumk'u). The glyph file names
+        // follow the same order.
+        private static readonly string[] TzolkinNames =
+        {
+            "Imix", "Ik'", "Ak'b'al", "K'an", "Chikchan", "Kimi", "Manik'", "Lamat", "Muluk", "Ok",
+            "Chuwen", "Eb'", "B'en", "Ix", "Men", "K'ib'", "Kab'an", "Etz'nab'", "Kawak", "Ajaw"
+        };
+
+        private static readonly string[] TzolkinGlyphFiles =
+        {
+            "Imix_01.png", "Ik_01.png", "Akbal_01.png", "Kan_01.png", "Chikchan_01.png",
+            "Kimi_01.png", "Manik_01.png", "Lamat_01.png", "Muluk_01.png", "Ok_01.png",
+            "Chuwen_01.png", "Eb_01.png", "Ben_01.png", "Ix_01.png", "Men_01.png",
+            "Kib_01.png", "Kaban_01.png", "Etznab_01.png", "Kawak_01.png", "Ajaw_01.png"
+        };
+
+        private static readonly string[] HaabMonths =
+        {
+            "Pop", "Wo'", "Sip", "Sotz'", "Sek", "Xul", "Yaxk'in", "Mol", "Ch'en", "Yax",
+            "Sak'", "Keh", "Mak", "K'ank'in", "Muwan", "Pax", "K'ayab", "Kumk'u", "Wayeb'"
+        };
+
+        private static readonly string[] HaabGlyphFiles =
+        {
+            "Pop_01.png", "Wo_01.png", "Sip_01.png", "Sotz_01.png", "Sek_01.png",
+            "Xul_01.png", "Yaxkin_01.png", "Mol_01.png", "Chen_01.png", "Yax_01.png",
+            "Sak_01.png", "Keh_01.png", "Mak_01.png", "Kankin_01.png", "Muwan_01.png",
+            "Pax_01.png", "Kayab_01.png", "Kumku_01.png", "Wayeb_01.png"
+        };
+
         public ModernToMayaView()
         {
             InitializeComponent();
+
+            // The model buttons draw their own ring and dot; the view's style shows the dot when
+            // a button is checked.
+            foreach (var radio in new[] { MayaAstronomyRadio, ModernAstronomyRadio })
+            {
+                radio.Template = CreateRadioTemplate();
+
+                // The template hides the dot as a local value, which outranks any style, so it is
+                // hidden at template priority instead.
+                radio.TemplateApplied += (_, args) =>
+                {
+                    var dot = args.NameScope.Find<Control>("InnerCircle");
+                    dot?.ClearValue(IsVisibleProperty);
+                    dot?.SetValue(IsVisibleProperty, false, BindingPriority.Template);
+                };
+            }
+        }
+
+        private void HomeButton_Click(object? sender, RoutedEventArgs e)
+        {
+            // Single-view platforms replace the content in place, while desktop closes the hosting
+            // window.
+            if (Application.Current?.ApplicationLifetime is ISingleViewApplicationLifetime singleView)
+            {
+                singleView.MainView = new MainView();
+                return;
+            }
+
+            if (TopLevel.GetTopLevel(this) is Window window)
+            {
+                window.Close();
+            }
+        }
+
+        private async Task ShowMessageAsync(string title, string message)
+        {
+            // Without a host window, as in single-view lifetimes, the message is skipped and the
+            // caller simply returns.
+            if (TopLevel.GetTopLevel(this) is not Window parentWindow)
+            {
+                return;
+            }
+
+            var okButton = new Button
+            {
+                Content = "OK",
+                Width = 100,
+                HorizontalAlignment = HorizontalAlignment.Center
+            };
+
+            var dialog = new Window
+            {
+                Title = title,
+                Width = 480,
+                Height = 240,
+                CanResize = false,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                Content = new StackPanel
+                {
+                    Margin = new Thickness(25),
+                    Spacing = 22,
+                    Children =
+                    {
+                        new TextBlock
+                        {
+                            Text = message,
+                            TextWrapping = TextWrapping.Wrap,
+                            HorizontalAlignment = HorizontalAlignment.Center
+                        },
+                        okButton
+                    }
+                }
+            };
+
+            okButton.Click += (_, _) => dialog.Close();
+            await dialog.ShowDialog(parentWindow);
         }
 
         private async void ConvertDate_Click(object sender, RoutedEventArgs e)

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -149,30 +150,46 @@ namespace SunStone_CrossPlatform.Views
             // Shifts the year to start in March so the leap day falls last; a is 1 for January and
             // February, which count as months 10 and 11 of the previous year, and 0 otherwise.
             long a = (14L - month) / 12L;
-            // Adding 4800 keeps y positive for any year this screen accepts, so integer division
-            // truncating toward zero acts as floor division.
+            // Adding 4800 keeps y non-negative back to 4800 BCE. Earlier BCE years make it negative,
+            // so the leap-day counts below divide with FloorDivide, which rounds down either way.
             long y = year + 4800L - a;
             long m = month + 12L * a - 3L;
 
             if (useJulianCalendar)
             {
                 // Julian rule: every fourth year is leap, with no century correction.
-                return day + (153L * m + 2L) / 5L + 365L * y + y / 4L - 32083L;
+                return day + (153L * m + 2L) / 5L + 365L * y + FloorDivide(y, 4L) - 32083L;
             }
 
             // Gregorian rule: subtracting y/100 and adding back y/400 drops three leap days every
             // four centuries.
-            return day + (153L * m + 2L) / 5L + 365L * y + y / 4L - y / 100L + y / 400L - 32045L;
+            return day + (153L * m + 2L) / 5L + 365L * y + FloorDivide(y, 4L) - FloorDivide(y, 100L) +
+                FloorDivide(y, 400L) - 32045L;
+        }
+
+        /// <summary>
+        /// Integer division rounded down, where C#'s own division rounds negative quotients toward
+        /// zero. The divisor is always positive.
+        /// </summary>
+        private static long FloorDivide(long dividend, long divisor)
+        {
+            return Math.DivRem(dividend, divisor, out long remainder) - (remainder < 0 ? 1 : 0);
         }
 
         private async Task ShowMessageAsync(string title, string message)
         {
-            // Without a host window, as in single-view lifetimes, the message is skipped and the
-            // caller simply returns.
+            // Without a host window, as in single-view lifetimes, the message opens in a flyout
+            // over the view instead.
             var mainWindow = TopLevel.GetTopLevel(this) as Window;
 
             if (mainWindow == null)
             {
+                FlyoutBase.SetAttachedFlyout(this, new Flyout
+                {
+                    Placement = PlacementMode.Center,
+                    Content = new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap, MaxWidth = 430 }
+                });
+                FlyoutBase.ShowAttachedFlyout(this);
                 return;
             }
 

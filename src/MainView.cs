@@ -220,12 +220,18 @@ namespace SunStone_CrossPlatform.Views
                             }
                         }
 
+                        // The decoded bitmap no longer needs the asset stream, and it is released
+                        // when the window closes.
+                        using var backdropStream = AssetLoader.Open(new Uri(
+                            "avares://SunStone_CrossPlatform/Assets/General_Images/Misty_Teal_Jungle_Ruins_Expanded_Screen_01.png"));
+                        var backdrop = new Bitmap(backdropStream);
+                        window.Closed += (_, _) => backdrop.Dispose();
+
                         // This is added before the Viewbox so it is drawn underneath it. Hit
                         // testing is off so clicks reach the calendar controls.
                         var globalBackground = new Image
                         {
-                            Source = new Bitmap(AssetLoader.Open(new Uri(
-                            "avares://SunStone_CrossPlatform/Assets/General_Images/Misty_Teal_Jungle_Ruins_Expanded_Screen_01.png"))),
+                            Source = backdrop,
                             Stretch = Stretch.Fill,
                             HorizontalAlignment = HorizontalAlignment.Stretch,
                             VerticalAlignment = VerticalAlignment.Stretch,

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Interactivity;
@@ -509,8 +510,8 @@ namespace SunStone_CrossPlatform.Views
 
         /// <summary>
         /// Converts a Julian Day Number to a proleptic Gregorian date, with the year in
-        /// astronomical numbering (0 = 1 BCE). The steps assume integer division rounds down, which
-        /// C# does only while the operands are nonnegative.
+        /// astronomical numbering (0 = 1 BCE). The cycle counts divide with FloorDivide, so day
+        /// numbers before 4800 BCE, where a is negative, still round down.
         /// </summary>
         private static void JDNToGregorian(
             long jdn,
@@ -521,8 +522,8 @@ namespace SunStone_CrossPlatform.Views
             long a = jdn + 32044;
             // b counts whole 400-year cycles of 146097 days, and d counts 4-year cycles of 1461
             // days within the century.
-            long b = (4 * a + 3) / 146097;
-            long c = a - 146097 * b / 4;
+            long b = FloorDivide(4 * a + 3, 146097);
+            long c = a - FloorDivide(146097 * b, 4);
             long d = (4 * c + 3) / 1461;
             long e = c - 1461 * d / 4;
             // m counts months from March, 0 to 11, so the leap day falls at the end of the counted
@@ -554,8 +555,8 @@ namespace SunStone_CrossPlatform.Views
             out int day)
         {
             long b = jdn + 32082;
-            long c = (4 * b + 3) / 1461;
-            long d = b - 1461 * c / 4;
+            long c = FloorDivide(4 * b + 3, 1461);
+            long d = b - FloorDivide(1461 * c, 4);
             long m = (5 * d + 2) / 153;
 
             day =
@@ -584,24 +585,39 @@ namespace SunStone_CrossPlatform.Views
             long y = year + 4800 - a;
             long m = month + 12 * a - 3;
 
-            // The 4800-year offset keeps y positive for years back to -4799, so the leap-year
-            // divisions round down correctly.
+            // The 4800-year offset keeps y positive for years back to -4799; earlier years make it
+            // negative, so the leap-year divisions use FloorDivide to round down.
             return
                 day +
                 (153 * m + 2) / 5 +
                 365 * y +
-                y / 4 -
-                y / 100 +
-                y / 400 -
+                FloorDivide(y, 4) -
+                FloorDivide(y, 100) +
+                FloorDivide(y, 400) -
                 32045;
+        }
+
+        /// <summary>
+        /// Integer division rounded down, where C#'s own division rounds negative quotients toward
+        /// zero. The divisor is always positive.
+        /// </summary>
+        private static long FloorDivide(long dividend, long divisor)
+        {
+            return Math.DivRem(dividend, divisor, out long remainder) - (remainder < 0 ? 1 : 0);
         }
 
         private async System.Threading.Tasks.Task ShowMessageAsync(string title, string message)
         {
-            // With no desktop window as owner, for instance under a single-view lifetime, no
-            // message is shown at all and the caller's return proceeds silently.
+            // With no desktop window as owner, for instance under a single-view lifetime, the
+            // message opens in a flyout over the view instead.
             if (TopLevel.GetTopLevel(this) is not Window parentWindow)
             {
+                FlyoutBase.SetAttachedFlyout(this, new Flyout
+                {
+                    Placement = PlacementMode.Center,
+                    Content = new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap, MaxWidth = 430 }
+                });
+                FlyoutBase.ShowAttachedFlyout(this);
                 return;
             }
 

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -87,10 +88,16 @@ namespace SunStone_CrossPlatform.Views
 
         private async Task ShowMessageAsync(string title, string message)
         {
-            // Without a host window, as in single-view lifetimes, the message is skipped and the
-            // caller simply returns.
+            // Without a host window, as in single-view lifetimes, the message opens in a flyout
+            // over the view instead.
             if (TopLevel.GetTopLevel(this) is not Window parentWindow)
             {
+                FlyoutBase.SetAttachedFlyout(this, new Flyout
+                {
+                    Placement = PlacementMode.Center,
+                    Content = new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap, MaxWidth = 430 }
+                });
+                FlyoutBase.ShowAttachedFlyout(this);
                 return;
             }
 

@@ -180,9 +180,9 @@ namespace SunStone_CrossPlatform.Views
         {
             // Without a host window, as in single-view lifetimes, the message opens in a flyout
             // over the view instead.
-            var mainWindow = TopLevel.GetTopLevel(this) as Window;
+            var parentWindow = TopLevel.GetTopLevel(this) as Window;
 
-            if (mainWindow == null)
+            if (parentWindow == null)
             {
                 FlyoutBase.SetAttachedFlyout(this, new Flyout
                 {
@@ -225,7 +225,7 @@ namespace SunStone_CrossPlatform.Views
             };
 
             okButton.Click += (_, _) => dialog.Close();
-            await dialog.ShowDialog(mainWindow);
+            await dialog.ShowDialog(parentWindow);
         }
 
         private void HomeButton_Click(object? sender, RoutedEventArgs e)

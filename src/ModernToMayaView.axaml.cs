@@ -544,34 +544,34 @@ namespace SunStone_CrossPlatform.Views
         {
             const long Epoch = 2062523;
 
-            const int MM = 236;
-            const int ME = 90;
-            const int VV = 250;
-            const int EE = 8;
+            const int MorningStarDays = 236;
+            const int SuperiorConjunctionDays = 90;
+            const int EveningStarDays = 250;
+            const int InferiorConjunctionDays = 8;
 
             // The four phases add up to 236 + 90 + 250 + 8 = 584 days. Day numbers returned are
             // 1-based within each phase.
-            const int Cycle = MM + ME + VV + EE;
+            const int Cycle = MorningStarDays + SuperiorConjunctionDays + EveningStarDays + InferiorConjunctionDays;
 
             int phaseDay =
                 (int)(((jdn - Epoch) % Cycle + Cycle) % Cycle);
 
-            if (phaseDay < MM)
+            if (phaseDay < MorningStarDays)
             {
                 return ("Morning Star", phaseDay + 1);
             }
 
-            if (phaseDay < MM + ME)
+            if (phaseDay < MorningStarDays + SuperiorConjunctionDays)
             {
-                return ("Invisible", phaseDay - MM + 1);
+                return ("Invisible", phaseDay - MorningStarDays + 1);
             }
 
-            if (phaseDay < MM + ME + VV)
+            if (phaseDay < MorningStarDays + SuperiorConjunctionDays + EveningStarDays)
             {
-                return ("Evening Star", phaseDay - (MM + ME) + 1);
+                return ("Evening Star", phaseDay - (MorningStarDays + SuperiorConjunctionDays) + 1);
             }
 
-            return ("Invisible", phaseDay - (MM + ME + VV) + 1);
+            return ("Invisible", phaseDay - (MorningStarDays + SuperiorConjunctionDays + EveningStarDays) + 1);
         }
 
         private void DrawVenusPhase(double illumination, bool illuminatedRight)
@@ -662,7 +662,7 @@ namespace SunStone_CrossPlatform.Views
 
             int total = 0;
             int periodSum = 0;
-            int periodCount = 0;
+            int shortPeriodCount = 0;
 
             foreach (var period in syzygy)
             {
@@ -671,7 +671,7 @@ namespace SunStone_CrossPlatform.Views
 
                 if (period == 148)
                 {
-                    periodCount++;
+                    shortPeriodCount++;
                 }
             }
 
@@ -679,7 +679,7 @@ namespace SunStone_CrossPlatform.Views
             // the expected Dresden Codex values.
             if (total != 69 ||
                 periodSum != 11959 ||
-                periodCount != 9)
+                shortPeriodCount != 9)
             {
                 throw new InvalidOperationException(
                     "Dresden eclipse table validation failed.");
@@ -1064,7 +1064,7 @@ namespace SunStone_CrossPlatform.Views
             out bool isBCE)
         {
             long y;
-            long a;
+            long monthNumber;
             long d;
 
             if (isJulian)
@@ -1087,7 +1087,7 @@ namespace SunStone_CrossPlatform.Views
 
                 // Months are counted from March inside the algorithm; m / 10 is 1 only for January
                 // and February, and those are moved into the next year.
-                a =
+                monthNumber =
                     m + 3 - 12 * (m / 10);
 
                 y =
@@ -1115,7 +1115,7 @@ namespace SunStone_CrossPlatform.Views
                 d =
                     f - (153 * m + 2) / 5 + 1;
 
-                a =
+                monthNumber =
                     m + 3 - 12 * (m / 10);
 
                 y =
@@ -1134,7 +1134,7 @@ namespace SunStone_CrossPlatform.Views
                 year = checked((int)y);
             }
 
-            month = (int)a;
+            month = (int)monthNumber;
             day = (int)d;
         }
     }

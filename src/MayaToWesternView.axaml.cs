@@ -67,7 +67,7 @@ namespace SunStone_CrossPlatform.Views
 
         private void HomeButton_Click(object sender, RoutedEventArgs e)
         {
-            if (Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.ISingleViewApplicationLifetime lifetime)
+            if (Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.ISingleViewApplicationLifetime lifetime)
             {
                 lifetime.MainView = new MainView();
             }
@@ -372,7 +372,7 @@ namespace SunStone_CrossPlatform.Views
 
             // Days elapsed since 0.0.0.0.0. For example, 13.0.0.0.0 gives 13 × 144000 = 1872000
             // days, JDN 2456283, which is December 21, 2012 Gregorian.
-            long totalDaysSince0x8x8 =
+            long daysSinceLongCountZero =
                 baktun * 144000L +
                 katun * 7200L +
                 tun * 360L +
@@ -380,7 +380,7 @@ namespace SunStone_CrossPlatform.Views
                 kin;
 
             long longCountJdn =
-                GMT_CORRELATION + totalDaysSince0x8x8;
+                GMT_CORRELATION + daysSinceLongCountZero;
 
             long resultYear;
             int resultMonth;
@@ -448,30 +448,16 @@ namespace SunStone_CrossPlatform.Views
                 eraResult;
 
             // Same offsets as the Calendar Round search. Day 0 gives (0 + 3) % 13 + 1 = 4, name
-            // index 19, and Haab' day 348 = 17 × 20 + 8. totalDaysSince0x8x8 is never negative
+            // index 19, and Haab' day 348 = 17 × 20 + 8. daysSinceLongCountZero is never negative
             // here, so % gives nonnegative results.
-            long doubleCounting =
-                totalDaysSince0x8x8 +
-                3L;
+            long currentTzolkinNumberCalculation =
+                (daysSinceLongCountZero + 3L) % 13L + 1L;
 
-            long
-                currentTzolkinNumberCalculation =
-                    (doubleCounting % 13L) + 1L;
-
-            long doubleCountingName =
-                totalDaysSince0x8x8 +
-                19L;
-
-            int
-                currentTzolkinNameCalculation =
-                    (int)(doubleCountingName % 20L);
-
-            long doubleCountingHaab =
-                totalDaysSince0x8x8 +
-                348L;
+            int currentTzolkinNameCalculation =
+                (int)((daysSinceLongCountZero + 19L) % 20L);
 
             long haabDayNumberCalculation =
-                doubleCountingHaab % 365L;
+                (daysSinceLongCountZero + 348L) % 365L;
 
             int haabMonthNumberCalculation;
             long haabDayCalculation;
@@ -505,7 +491,7 @@ namespace SunStone_CrossPlatform.Views
                 (int)haabDayCalculation;
 
             HaabMonthComboBox.SelectedIndex =
-                (int)haabMonthNumberCalculation;
+                haabMonthNumberCalculation;
         }
 
         /// <summary>
@@ -625,7 +611,7 @@ namespace SunStone_CrossPlatform.Views
             {
                 Content = "OK",
                 Width = 100,
-                HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Center
+                HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center
             };
 
             var dialog = new Window
@@ -637,7 +623,7 @@ namespace SunStone_CrossPlatform.Views
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Content = new StackPanel
                 {
-                    Margin = new global::Avalonia.Thickness(25),
+                    Margin = new Thickness(25),
                     Spacing = 22,
                     Children =
                     {
@@ -645,7 +631,7 @@ namespace SunStone_CrossPlatform.Views
                         {
                             Text = message,
                             TextWrapping = TextWrapping.Wrap,
-                            HorizontalAlignment = global::Avalonia.Layout.HorizontalAlignment.Center
+                            HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center
                         },
                         okButton
                     }

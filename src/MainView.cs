@@ -80,9 +80,9 @@ namespace SunStone_CrossPlatform.Views
                 Text = "Thank you for using SunStone!\n\nYou may now close this browser tab.",
                 Foreground = Brushes.White,
                 FontSize = 28,
-                TextAlignment = Avalonia.Media.TextAlignment.Center,
-                HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Center,
-                VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center
+                TextAlignment = TextAlignment.Center,
+                HorizontalAlignment = HorizontalAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Center
             }
         };
 
